@@ -226,9 +226,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		public UInt32 GetLANAdapterIPMethod( ref LANAdapterMethod ipMethod )
 		{
 			ipMethod = LANAdapterMethod.UNDEFINED;
-			// Starts at 0, not SYS_CTRL_E_UNEXPECTED as in the other getters, so an exception from
-			// Get returns 0 with ipMethod UNDEFINED.
-			UInt32 stat = 0;
+			UInt32 stat = RobReturnCodes.SYS_CTRL_E_UNEXPECTED;
 			String resp;
 
 			try		{	stat = RCP.Get(Url, "LANAdaptorMethod", "", out resp); }
@@ -368,7 +366,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 			}
 			catch( Exception e )
 			{
-				Log.Msg( Log.Severity.Error, GetType().ToString()+"::SetLANAdaptorIPMethod: Failed to parse ip address "+e.Message );
+				Log.Msg( Log.Severity.Error, GetType().ToString()+"::SetLANAdapterIPConfig: Failed to parse ip address "+e.Message );
 			}
 			return RobReturnCodes.SYS_CTRL_E_UNEXPECTED;
 		}

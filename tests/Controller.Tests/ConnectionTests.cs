@@ -31,6 +31,15 @@ namespace ControllerTests
 		}
 
 		[Fact]
+		public void GetterReturnsUnexpectedWhenNoControllerListens()
+		{
+			Controller controller = new Controller(new Transport(IPAddress.Parse("127.0.0.13")));
+			LANAdapterMethod method = LANAdapterMethod.FIXIP;
+			Assert.Equal(RobReturnCodes.SYS_CTRL_E_UNEXPECTED, controller.GetLANAdapterIPMethod(ref method));
+			Assert.Equal(LANAdapterMethod.UNDEFINED, method);
+		}
+
+		[Fact]
 		public void ReceiveTimeoutClosesTheTransportOnce()
 		{
 			TcpListener silent = new TcpListener(IPAddress.Parse("127.0.0.14"), Transport.Port);
