@@ -65,8 +65,9 @@ namespace ControllerStandIn
 					new Thread(() => Serve(client)) { IsBackground = true }.Start();
 				}
 			}
-			catch( SocketException )
+			catch( Exception e ) when ( e is SocketException || e is InvalidOperationException )
 			{
+				// Stop ends the listener, before or during AcceptTcpClient.
 			}
 		}
 

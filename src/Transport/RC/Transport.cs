@@ -28,13 +28,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport.RC
 		public void Connect()
 		{
 			TcpClient client = new TcpClient(m_address.AddressFamily);
-			try		{	client.Connect(m_address, Port); }
-			catch
-			{
-				client.Dispose();
-				throw;
-			}
-
+			client.Connect(m_address, Port);
 			NetworkStream stream = client.GetStream();
 			m_writer = new BinaryWriter(stream, Encoding.UTF8);
 			m_reader = new BinaryReader(stream, Encoding.UTF8);
