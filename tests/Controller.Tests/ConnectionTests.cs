@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using Xunit;
 using ControllerStandIn;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer;
-using DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport.RC;
 
 namespace ControllerTests
