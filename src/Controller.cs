@@ -186,14 +186,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		{
 			get
 			{
-				// Lazily created on first access without locking, so concurrent first calls can
-				// each build a Controller and its connection; only the last one assigned is kept.
-				if( m_Controller == null )
+				// Lazily created on first access under a lock, so concurrent first calls share one
+				// Controller and its connection.
+				lock( m_instanceLock )
 				{
-					m_Controller = new Controller( new DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport.RC.Transport(System.Net.IPAddress.Parse(Environment.GetEnvironmentVariable("CONTROLLER_ADDRESS") ?? "192.168.126.1")));
-				}
+					if( m_Controller == null )
+					{
+						m_Controller = new Controller( new DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport.RC.Transport(System.Net.IPAddress.Parse(Environment.GetEnvironmentVariable("CONTROLLER_ADDRESS") ?? "192.168.126.1")));
+					}
 
-				return m_Controller;
+					return m_Controller;
+				}
 			}
 		}
 
@@ -643,5 +646,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		RobotCommunicationProtocol m_rcp;
 
 		static Controller m_Controller;
+
+		static readonly Object m_instanceLock = new Object();
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 using ControllerStandIn;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer;
@@ -38,6 +40,32 @@ namespace ControllerTests
 		public InstanceTests(StandInFixture fixture)
 		{
 			m_standIn = fixture.StandIn;
+		}
+
+		[Fact]
+		public void ConcurrentFirstAccessesShareOneInstance()
+		{
+			FieldInfo instance = typeof(Controller).GetField("m_Controller", BindingFlags.NonPublic | BindingFlags.Static);
+			for( int round = 0; round < 100; round++ )
+			{
+				instance.SetValue(null, null);
+				Controller[] seen = new Controller[4];
+				using( Barrier barrier = new Barrier(seen.Length) )
+				{
+					Thread[] threads = new Thread[seen.Length];
+					for( int i = 0; i < threads.Length; i++ )
+					{
+						int index = i;
+						threads[i] = new Thread(() => { barrier.SignalAndWait(); seen[index] = Controller.Instance; });
+						threads[i].Start();
+					}
+					foreach( Thread thread in threads )
+					{
+						thread.Join();
+					}
+				}
+				Assert.All(seen, controller => Assert.Same(Controller.Instance, controller));
+			}
 		}
 
 		[Fact]
