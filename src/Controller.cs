@@ -361,9 +361,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 			try
 			{
 				//validate the ip address
-				System.Net.IPAddress ip = System.Net.IPAddress.Parse(IPAddress);
-				ip = System.Net.IPAddress.Parse(Subnetmask);
-				ip = System.Net.IPAddress.Parse(Gateway);
+				System.Net.IPAddress.Parse(IPAddress);
+				System.Net.IPAddress.Parse(Subnetmask);
+				System.Net.IPAddress.Parse(Gateway);
 				sendData = "-Address " + IPAddress + " -Submask " + Subnetmask + " -Gateway " + Gateway;
 				return RCP.Set(Url, "LANAdaptorIP", sendData, out resp);
 			}
@@ -378,7 +378,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		{
 			string noOfElements = "";
 			string p = "";
-			string value = "";
 
 			List<string> arrList = new List<string>();
 
@@ -415,8 +414,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 				Regex re = new Regex(@"[^ ,]+", RegexOptions.IgnoreCase);
 				for (Match mat = re.Match(p); mat.Success; mat = mat.NextMatch())
 				{
-					value = mat.Value;
-					arrList.Add(value);
+					arrList.Add(mat.Value);
 				}
 			}
 			catch 
