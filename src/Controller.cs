@@ -377,7 +377,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 		public List<string> GetSystemNameList()
 		{
 			string noOfElements = "";
-			string p = "";
+			string nameList = "";
 
 			List<string> arrList = new List<string>();
 
@@ -400,7 +400,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 				// newline, so names on later lines are dropped.
 				Regex re = new Regex(@"-noofelements[\s]+(?<NoOfElements>[\d]+)[\s]+-names[\s]+(?<NameList>.+)", RegexOptions.IgnoreCase);
 				noOfElements = re.Match(resp).Groups["NoOfElements"].Value;
-				p = re.Match(resp).Groups["NameList"].Value;
+				nameList = re.Match(resp).Groups["NameList"].Value;
 			}
 			catch 
 			{
@@ -412,7 +412,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 				// several entries. Example: "-noofelements 2 -names SysA,SysB" gives ["SysA",
 				// "SysB"].
 				Regex re = new Regex(@"[^ ,]+", RegexOptions.IgnoreCase);
-				for (Match mat = re.Match(p); mat.Success; mat = mat.NextMatch())
+				for (Match mat = re.Match(nameList); mat.Success; mat = mat.NextMatch())
 				{
 					arrList.Add(mat.Value);
 				}
@@ -439,7 +439,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 
         public string GetSystemName()
         {
-            string p = string.Empty;
+            string name = string.Empty;
             String resp;
             try
             {
@@ -454,13 +454,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
             try
             {
                 Regex re = new Regex(@"-Name[\s]+(?<Name>.+)", RegexOptions.IgnoreCase);
-                p = re.Match(resp).Groups["Name"].Value;
+                name = re.Match(resp).Groups["Name"].Value;
             }
             catch
             {
             }
 
-            return p;
+            return name;
         }
 
 		public string GetVersionInfo()
@@ -528,7 +528,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 
 		public string GetSelectedSystem()
 		{
-			string p = string.Empty;
+			string name = string.Empty;
 			String resp;
 			try
 			{
@@ -543,13 +543,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 			try
 			{
 				Regex re = new Regex(@"-Name[\s]+(?<Name>.+)", RegexOptions.IgnoreCase);
-				p = re.Match(resp).Groups["Name"].Value;
+				name = re.Match(resp).Groups["Name"].Value;
 			}
 			catch 
 			{
 			}
 
-			return p;
+			return name;
 		}
 
 		public UInt32 RemoveSystem(string Name)
