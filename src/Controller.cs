@@ -192,7 +192,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.BootServer
 				{
 					if( m_Controller == null )
 					{
-						m_Controller = new Controller( new DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport.RC.Transport(System.Net.IPAddress.Parse(Environment.GetEnvironmentVariable("CONTROLLER_ADDRESS") ?? "192.168.126.1")));
+						m_Controller = new Controller( new Transport(IPAddress.Parse(Environment.GetEnvironmentVariable("CONTROLLER_ADDRESS") ?? "192.168.126.1")));
 					}
 
 					return m_Controller;
